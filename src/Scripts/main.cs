@@ -12,7 +12,7 @@ public class main : MonoBehaviour
     public Block blockPrefab;
     public Spark sparkPrefab;
     public Coin coinPrefab;
-    public Pixel pixelPrefab;
+    public SparkPixel pixelPrefab;
     public GameObject laserPrefab;
     public Agent agentPrefab;
     public GameObject trailPrefab;
@@ -2724,7 +2724,7 @@ public class main : MonoBehaviour
                     }
                 }
 
-                float d = Vector3.Distance(a.transform.position, neighbour.transform.position);
+                d = Vector3.Distance(a.transform.position, neighbour.transform.position);
 
                 if (d < a.RANGE)
                 {

@@ -1,0 +1,16 @@
+using System;
+using UnityEngine;
+
+public static class Program
+{
+    public static void Main(string[] args)
+    {
+        Host.Start(Array.IndexOf(args, "--cheats") >= 0, Array.IndexOf(args, "--exhibition") >= 0);
+        string line;
+        while (!Application.quitRequested && (line = Console.ReadLine()) != null)
+        {
+            string output = Host.Run(line);
+            if (output.Length > 0) Console.WriteLine(output);
+        }
+    }
+}

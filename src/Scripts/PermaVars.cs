@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PermaVars : MonoBehaviour
+{
+    public string TITLE = "logo";
+    public bool TUTORIAL = true;
+}

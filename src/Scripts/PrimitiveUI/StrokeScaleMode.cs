@@ -1,0 +1,5 @@
+namespace PrimitiveUI {
+    public enum StrokeScaleMode {
+        Relative
+    }
+}
