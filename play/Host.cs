@@ -36,7 +36,7 @@ public static class Host
                 Press(false);
                 break;
             case "click":
-                if (a.Length > 1) Aim(a[1]);
+                if (a.Length > 1 && !Aim(a[1])) return a[1] + " is hidden from this view";
                 Press(true);
                 Press(false);
                 break;
@@ -93,24 +93,24 @@ public static class Host
         Press(false);
     }
 
-    // puts the pointer on a point of the block's building that main's raycast reaches
-    static void Aim(string blockName)
+    // puts the pointer on a point of the block's building that main's raycast reaches; false when none is seen
+    static bool Aim(string blockName)
     {
         GameObject building = GameObject.Find(blockName).GetComponent<Block>().building;
         Camera cam = Camera.main;
         Bounds b = building.GetComponent<Renderer>().bounds;
-        Vector3 screen = cam.WorldToScreenPoint(b.center);
-        foreach (float f in new[] { 0.9f, 0.5f, 0.1f })
+        for (int i = 0; i < 125; i++)
         {
-            Vector3 p = cam.WorldToScreenPoint(new Vector3(b.center.x, b.min.y + b.size.y * f, b.center.z));
+            Vector3 f = new Vector3(i % 5, i / 5 % 5, i / 25) / 4f * 0.8f + Vector3.one * 0.1f;
+            Vector3 p = cam.WorldToScreenPoint(b.min + new Vector3(b.size.x * f.x, b.size.y * (1f - f.y), b.size.z * f.z));
             RaycastHit hit;
             if (Physics.Raycast(cam.ScreenPointToRay(p), out hit, 100f) && hit.collider.gameObject == building)
             {
-                screen = p;
-                break;
+                Input.SetMousePosition(new Vector3(p.x, p.y, 0f));
+                return true;
             }
         }
-        Input.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+        return false;
     }
 
     public static string Look()
