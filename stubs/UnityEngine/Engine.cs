@@ -15,7 +15,7 @@ namespace UnityEngine
         static readonly List<Object> doomed = new List<Object>();
         static readonly List<Component> waiting = new List<Component>();
         static readonly Dictionary<string, Action> scenes = new Dictionary<string, Action>();
-        static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         static bool loading;
         static bool inFrame;
         static string nextLevel;
@@ -37,7 +37,8 @@ namespace UnityEngine
             Time.time += Time.deltaTime;
             Time.frameCount++;
             Input.Advance();
-            foreach (Component c in components.ToArray())
+            Component[] all = components.ToArray();
+            foreach (Component c in all)
             {
                 MonoBehaviour b = c as MonoBehaviour;
                 if (b != null && b.awoken && !b.started && b.enabled && b.gameObject.activeInHierarchy)
@@ -46,12 +47,12 @@ namespace UnityEngine
                     Send(b, "Start");
                 }
             }
-            foreach (Component c in components.ToArray())
+            foreach (Component c in all)
             {
                 MonoBehaviour b = c as MonoBehaviour;
                 if (b != null && b.started && !b.destroyed && b.enabled && b.gameObject.activeInHierarchy) Send(b, "Update");
             }
-            foreach (Component c in components.ToArray())
+            foreach (Component c in all)
             {
                 if (c is Rigidbody && c.gameObject.activeInHierarchy) ((Rigidbody)c).Step(Time.deltaTime);
                 if (c is AudioSource) ((AudioSource)c).Step(Time.deltaTime);
@@ -138,13 +139,11 @@ namespace UnityEngine
 
         static void Send(Component c, string message)
         {
-            Type type = c.GetType();
-            string key = type.FullName + "." + message;
             MethodInfo m;
-            if (!messages.TryGetValue(key, out m))
+            if (!messages.TryGetValue((c.GetType(), message), out m))
             {
-                m = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-                messages[key] = m;
+                m = c.GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
+                messages[(c.GetType(), message)] = m;
             }
             if (m == null) return;
             try
@@ -219,7 +218,8 @@ namespace UnityEngine
             return go;
         }
 
-        // engine components copy their whole state; scripts their public and [SerializeField] fields, as Unity serializes them
+        // engine components copy their whole state; scripts their public and [SerializeField] fields, as Unity serializes them;
+        // arrays and collections are copied, not shared
         static void CopyFields(Component from, Component to, Dictionary<Object, Object> map)
         {
             for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
@@ -231,6 +231,8 @@ namespace UnityEngine
                     object v = f.GetValue(from);
                     Object mapped;
                     if (v is Object && map.TryGetValue((Object)v, out mapped)) v = mapped;
+                    else if (v is Array) v = ((Array)v).Clone();
+                    else if (v is System.Collections.ICollection) v = Activator.CreateInstance(v.GetType(), v);
                     f.SetValue(to, v);
                 }
             }

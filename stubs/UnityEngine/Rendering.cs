@@ -97,11 +97,12 @@ namespace UnityEngine
         {
             if (mesh == null) return new Bounds(t.position, Vector3.zero);
             Bounds b = mesh.bounds;
+            System.Numerics.Matrix4x4 world = t.world;
             Vector3 min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue), max = -min;
             for (int i = 0; i < 8; i++)
             {
                 Vector3 corner = new Vector3((i & 1) == 0 ? b.min.x : b.max.x, (i & 2) == 0 ? b.min.y : b.max.y, (i & 4) == 0 ? b.min.z : b.max.z);
-                Vector3 w = t.TransformPoint(corner);
+                Vector3 w = Vector3.From(System.Numerics.Vector3.Transform(corner.n, world));
                 min = Vector3.Min(min, w);
                 max = Vector3.Max(max, w);
             }
@@ -150,26 +151,25 @@ namespace UnityEngine
         // this renderer's own copy of its material, so that one object's colours are not another's
         public Material material
         {
-            get { return materials.Length > 0 ? shared[0] : null; }
+            get { Instance(); return shared.Length > 0 ? shared[0] : null; }
             set { materials = new[] { value }; }
         }
 
         public Material[] materials
         {
-            get
-            {
-                if (!instanced)
-                {
-                    shared = Array.ConvertAll(shared, m => m == null ? null : new Material(m));
-                    instanced = true;
-                }
-                return (Material[])shared.Clone();
-            }
+            get { Instance(); return (Material[])shared.Clone(); }
             set
             {
                 shared = (Material[])value.Clone();
                 instanced = false;
             }
+        }
+
+        void Instance()
+        {
+            if (instanced) return;
+            shared = Array.ConvertAll(shared, m => m == null ? null : new Material(m));
+            instanced = true;
         }
 
         public Bounds bounds { get { return Mesh.WorldBounds(Mesh.Of(gameObject), transform); } }
