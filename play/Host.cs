@@ -51,7 +51,7 @@ public static class Host
                 break;
             case "wait":
                 GameObject button = GameObject.Find("Wait");
-                if (button != null && button.GetComponent<Image>().enabled) Main().wait();
+                if (button != null && button.GetComponent<Image>().enabled) Game().wait();
                 break;
             case "resize":
                 Screen.SetResolution(int.Parse(a[1]), int.Parse(a[2]), false);
@@ -64,7 +64,7 @@ public static class Host
         return string.Empty;
     }
 
-    static main Main()
+    static main Game()
     {
         return GameObject.Find("Main").GetComponent<main>();
     }
@@ -115,7 +115,7 @@ public static class Host
 
     public static string Look()
     {
-        main m = Main();
+        main m = Game();
         StringBuilder s = new StringBuilder();
         s.AppendLine("title: " + Or(m.TITLE) + " | tutorial: " + Or(m.tutorialString) + " | story: " + m.storyState);
         s.AppendLine("cash: " + Mathf.Round(m.cash) + " | conflict: " + Mathf.Round(m.conflict) + " | turns: " + m.turns + " | turn: " + (m.turnCounter > 0 ? "running" : "idle"));

@@ -35,7 +35,6 @@ namespace UnityEngine
         {
             inFrame = true;
             Time.time += Time.deltaTime;
-            Time.frameCount++;
             Input.Advance();
             Component[] all = components.ToArray();
             foreach (Component c in all)
@@ -50,7 +49,7 @@ namespace UnityEngine
             foreach (Component c in all)
             {
                 MonoBehaviour b = c as MonoBehaviour;
-                if (b != null && b.started && !b.destroyed && b.enabled && b.gameObject.activeInHierarchy) Send(b, "Update");
+                if (b != null && b.started && b.enabled && b.gameObject.activeInHierarchy) Send(b, "Update");
             }
             foreach (Component c in all)
             {
@@ -79,7 +78,6 @@ namespace UnityEngine
             scenes.Clear();
             nextLevel = null;
             Time.time = 0;
-            Time.frameCount = 0;
             Input.Reset();
             Screen.SetResolution(1280, 720, false);
             Application.quitRequested = false;
@@ -227,7 +225,7 @@ namespace UnityEngine
                 bool script = t.Assembly != typeof(Engine).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || script && !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || script && !f.IsPublic && !f.IsDefined(typeof(SerializeField))) continue;
                     object v = f.GetValue(from);
                     Object mapped;
                     if (v is Object && map.TryGetValue((Object)v, out mapped)) v = mapped;
@@ -251,7 +249,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
         public static float deltaTime { get { return 1f / 60f; } }
         public static float realtimeSinceStartup { get { return time; } }
     }

@@ -24,7 +24,6 @@ namespace UnityEngine
         public float z;
 
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0) { }
 
         public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
         public static Vector3 one { get { return new Vector3(1, 1, 1); } }
@@ -118,7 +117,6 @@ namespace UnityEngine
         }
 
         public Vector3 MultiplyVector(Vector3 v) { return Vector3.From(N.Vector3.TransformNormal(v.n, m)); }
-        public Vector3 MultiplyPoint(Vector3 v) { return Vector3.From(N.Vector3.Transform(v.n, m)); }
     }
 
     public struct Color

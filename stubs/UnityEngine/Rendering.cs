@@ -35,11 +35,6 @@ namespace UnityEngine
             return colors.TryGetValue(propertyName, out c) ? c : new Color(0, 0, 0, 0);
         }
 
-        public float GetFloat(string propertyName)
-        {
-            float f;
-            return floats.TryGetValue(propertyName, out f) ? f : 0;
-        }
     }
 
     public class Mesh : Object
@@ -145,8 +140,6 @@ namespace UnityEngine
         Material[] shared = new Material[0];
 
         public bool enabled = true;
-
-        public Material sharedMaterial { get { return shared.Length > 0 ? shared[0] : null; } }
 
         // this renderer's own copy of its material, so that one object's colours are not another's
         public Material material
