@@ -50,7 +50,7 @@ namespace UnityEngine
             foreach (Component c in Engine.components)
             {
                 Collider col = c as Collider;
-                if (col == null || !col.enabled || col.destroyed || !col.gameObject.activeInHierarchy) continue;
+                if (col == null || !col.enabled || !col.gameObject.activeInHierarchy) continue;
                 float t;
                 if (Enter(ray, col.bounds, out t) && t <= nearest)
                 {
