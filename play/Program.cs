@@ -9,7 +9,15 @@ public static class Program
         string line;
         while (!Application.quitRequested && (line = Console.ReadLine()) != null)
         {
-            string output = Host.Run(line);
+            string output;
+            try
+            {
+                output = Host.Run(line);
+            }
+            catch (Exception e)
+            {
+                output = line + ": " + e.Message;
+            }
             if (output.Length > 0) Console.WriteLine(output);
         }
     }

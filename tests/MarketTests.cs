@@ -23,6 +23,7 @@ public class MarketTests
         Vector3 offset = laser.transform.position - b.transform.position;
         Assert.True(Mathf.Abs(offset.x) < 0.1f && Mathf.Abs(offset.z) < 0.1f);
         Assert.True(laser.enabled);
+        Assert.Equal(b.building.GetComponent<Renderer>().bounds.max.y, laser.GetPosition(1).y, 3);
 
         Play.Do("click", "run 150");
         Assert.True(b.owned);

@@ -11,6 +11,7 @@ public class StoryTests
     {
         Play.Start(5);
         Assert.Contains("tutorial: black", Play.Do("run 400", "click", "run 200", "look"));
+        Assert.Equal(Play.Block("5-5").transform.position.z, GameObject.Find("cube(Clone)").transform.position.z, 2);
         Assert.Contains("help: Click and drag to rotate view", Play.Do("run 1300", "look"));
         Assert.Equal("iconMouseDown", Icon.sprite.name);
         float angle = Play.Main.cameraCode.angle;
@@ -59,6 +60,7 @@ public class StoryTests
         Play.Do("click " + spark.name, "run 70");
         Assert.True(spark.cool);
         Assert.Null(Play.Main.sparkBlock);
+        Assert.Null(GameObject.Find("spark(Clone)"));
         Assert.NotNull(spark.building.GetComponent<blendShape>());
         Assert.Contains("W", Play.Do("look"));
         Assert.Contains("The masters began to nurture the Weird Folk", Play.Do("run 200", "look"));
@@ -94,13 +96,18 @@ public class StoryTests
         Assert.Equal(6f, rent.rentControlPrice);
         Assert.True(rent.price <= rent.rentControlPrice);
         Assert.Equal(12.5f, Play.Main.conflict);
+        Play.Main.findBlockBelow(6f, true);
+        Assert.Equal(Vector3.Distance(Play.Main.hotSpot.transform.position, rent.transform.position), rent.hotSpotDistance, 3);
+        Assert.Contains("Price-controlled properties", Play.Do("click 5-8", "run 250", "look"));
         Play.Do("key UpArrow 30");
         Turns(6);
         Block shelter = Play.Block("3-3");
         Assert.True(shelter.publicHousing);
         Assert.True(Play.Main.conflict > 12.5f + 3.5f);
-        Assert.Contains("Collective blocks belonged to the occupants", Play.Do("click 3-3", "run 250", "look"));
+        Assert.Contains("Collective blocks belonged to the occupants", Play.Do("move 640 700", "drag 300", "click 3-3", "run 250", "look"));
         Assert.False(shelter.owned);
+        Vector3 wobble = shelter.protectedHousing.transform.localScale - new Vector3(1.2f, shelter.renderer.bounds.size.y + 0.1f, 0f);
+        Assert.NotEqual(wobble.x, wobble.y, 3);
     }
 
     [Fact]

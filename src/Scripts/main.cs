@@ -585,6 +585,11 @@ public class main : MonoBehaviour
                 storyState = "game";
             }
 
+            if (storyState == "clickOnRent1")
+            {
+                storyState = "game";
+            }
+
             if (storyState == "conflict5")
             {
                 storyState = "game";
@@ -727,7 +732,7 @@ public class main : MonoBehaviour
         cubeRotation = 0f;
         cube = Instantiate<GameObject>(cubePrefab);
         planePosition = G.getPosition(ROWS / 2, COLS / 2, 0.5f);
-        cube.transform.position = new Vector3(planePosition.x, CUBE_HEIGHT * 2, planePosition.y);
+        cube.transform.position = new Vector3(planePosition.x, CUBE_HEIGHT * 2, planePosition.z);
         cashCube = cube.transform.Find("cube").gameObject;
         laser = cube.GetComponent<LineRenderer>();
         laser.SetWidth(0.5f, 0.5f);
@@ -1975,7 +1980,7 @@ public class main : MonoBehaviour
                                     currentBlock.changeBuilding(string.Empty);
                                     currentBlock.changeGradient(G.SPARK_LIGHT, G.SPARK);
                                     spark.destroyPixels();
-                                    Destroy(spark);
+                                    Destroy(spark.gameObject);
                                     sparkBlock = null;
                                 }
 
@@ -2228,7 +2233,7 @@ public class main : MonoBehaviour
             {
                 if (blockHit.collider.gameObject == currentBlock.building)
                 {
-                    targetHeight = hit.point.y;
+                    targetHeight = blockHit.point.y;
 
                     if (currentBlock.owned)
                     {
@@ -2815,7 +2820,7 @@ public class main : MonoBehaviour
             for (int c = 0; c < COLS; c++)
             {
                 Block b = GameObject.Find(c + "-" + r).GetComponent<Block>();
-                b.hotSpotDistance = Vector3.Distance(hotSpot.transform.position, transform.position);
+                b.hotSpotDistance = Vector3.Distance(hotSpot.transform.position, b.transform.position);
 
                 if (b.rentControlPrice == 0f)
                 {

@@ -286,7 +286,7 @@ public class Block : MonoBehaviour {
                 float f3 = Mathf.PerlinNoise(Time.time * 8, Time.time * 8);
                 float height = renderer.bounds.size.y;
                 protectedHousing.transform.position = new Vector3(transform.position.x, height / 2, transform.position.z);
-                protectedHousing.transform.localScale = new Vector3(1.2f + (f1 - 0.5f) / 8, height + 0.1f + (f1 - 0.5f) / 8, 1.2f + (f3 - 0.5f) / 8);
+                protectedHousing.transform.localScale = new Vector3(1.2f + (f1 - 0.5f) / 8, height + 0.1f + (f2 - 0.5f) / 8, 1.2f + (f3 - 0.5f) / 8);
 
             }
         }
