@@ -821,7 +821,7 @@ public class main : MonoBehaviour
                 titleObj.SetActive(true);
 
                 UIVideo = titleObj.GetComponent<RawImage>();
-                UIVideo.texture = titleIn as MovieTexture;
+                UIVideo.texture = titleIn;
                 titleIn.Stop();
                 titleIn.Play();
                 audioSource.PlayOneShot(G.titleIn, 0.6f * VOLUME_ONE_SHOT);
@@ -840,7 +840,7 @@ public class main : MonoBehaviour
                 helpText.enabled = false;
 
                 UIVideo = GameObject.Find("UIVideo").GetComponent<RawImage>();
-                UIVideo.texture = titleOut as MovieTexture;
+                UIVideo.texture = titleOut;
                 titleOut.Stop();
                 titleOut.Play();
 
@@ -1337,9 +1337,9 @@ public class main : MonoBehaviour
                     timer = 0f;
                     lerpVars.Add("startCubeAscension", new Vector3(cube.transform.position.x, cube.transform.position.y, cube.transform.position.z));
                     lerpVars.Add("endCubeAscension", new Vector3(cube.transform.position.x, 40, cube.transform.position.z));
-                    lerpVars.Add("startCash", (float)MAX_CASH);
+                    lerpVars.Add("startCash", MAX_CASH);
                     lerpVars.Add("endCash", 400f);
-                    lerpVars.Add("startZoom", (float)cameraComponent.orthographicSize);
+                    lerpVars.Add("startZoom", cameraComponent.orthographicSize);
                     lerpVars.Add("endZoom", 18f);
                     lerpVars.Add("startSkyScale", sky.transform.localScale);
                     lerpVars.Add("endSkyScale", G.SKY_MAX_SCALE);
