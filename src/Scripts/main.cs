@@ -1298,7 +1298,7 @@ public class main : MonoBehaviour
                 cameraCode.speed = 0f;
 
                 hotSpot.RANGE = 6f;
-                hotSpot.influence = 0.06f;
+                hotSpot.influence = hotSpot.MAX_INFLUENCE;
 
                 plane.GetComponent<Collider>().enabled = false;
 
@@ -1501,7 +1501,7 @@ public class main : MonoBehaviour
                 {
                     sky.SetActive(false);
                     tutorialString = "loseConflict";
-                    hotSpot.influence = 0.06f;
+                    hotSpot.influence = hotSpot.MAX_INFLUENCE;
                     timer = 0f;
 
                     blackScreen.SetActive(true);
