@@ -41,11 +41,11 @@ public class Coin : MonoBehaviour {
                 height = Mathf.Sin((height * Mathf.PI / 2));
             }
 
-            float dx = Mathf.Lerp(MIN_HEIGHT, MAX_HEIGHT, height);
+            float newHeight = Mathf.Lerp(MIN_HEIGHT, MAX_HEIGHT, height);
             if (up) {
-                transform.position = new Vector3(cube.transform.position.x + Mathf.Cos(angle * Mathf.PI / 180) * distance, dx, cube.transform.position.z + Mathf.Sin(angle * Mathf.PI / 180) * distance);
+                transform.position = new Vector3(cube.transform.position.x + Mathf.Cos(angle * Mathf.PI / 180) * distance, newHeight, cube.transform.position.z + Mathf.Sin(angle * Mathf.PI / 180) * distance);
             } else {
-                transform.position = new Vector3(blockCenter.x + Mathf.Cos(angle * Mathf.PI / 180) * distance, dx, blockCenter.z + Mathf.Sin(angle * Mathf.PI / 180) * distance);
+                transform.position = new Vector3(blockCenter.x + Mathf.Cos(angle * Mathf.PI / 180) * distance, newHeight, blockCenter.z + Mathf.Sin(angle * Mathf.PI / 180) * distance);
             }
             if (up) {
                 trail.material.SetColor("_Color", Color.Lerp(G.CASH_LIGHT, G.CASH, height));
