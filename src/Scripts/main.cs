@@ -279,7 +279,7 @@ public class main : MonoBehaviour
 
         cameraCode.controllable = false;
 
-        FPS.GetComponent<Text>().enabled = false;
+        FPS.enabled = false;
 
         Debug.Log("Resolution " + Screen.currentResolution.width + " " + Screen.currentResolution.height);
 
@@ -695,9 +695,9 @@ public class main : MonoBehaviour
                     pr = UnityEngine.Random.Range(b.PRESTIGE_SMALL, MAX_PRESTIGE * 0.5f);
                 }
 
-                b.GetComponent<Block>().prestige = pr;
-                b.GetComponent<Block>().price = calculatePrice(pr);
-                b.GetComponent<Block>().changeBuilding(string.Empty);
+                b.prestige = pr;
+                b.price = calculatePrice(pr);
+                b.changeBuilding(string.Empty);
 
             }
         }
@@ -916,7 +916,7 @@ public class main : MonoBehaviour
             if (Input.GetKeyDown(KeyCode.F))
             {
                 FPSActive = false;
-                FPS.GetComponent<Text>().enabled = false;
+                FPS.enabled = false;
             }
         }
         else
@@ -924,7 +924,7 @@ public class main : MonoBehaviour
             if (Input.GetKeyDown(KeyCode.F))
             {
                 FPSActive = true;
-                FPS.GetComponent<Text>().enabled = true;
+                FPS.enabled = true;
             }
         }
 
