@@ -1164,7 +1164,7 @@ public class main : MonoBehaviour
 
             if (tutorialString == "waitGrowth")
             {
-                if (timer > 1f)
+                if (timer < 1f)
                 {
                     moveAgent(hotSpot);
                 }
@@ -1657,7 +1657,6 @@ public class main : MonoBehaviour
 
             if (tutorialString == "noCashFade")
             {
-                timer += 1;
                 fadeT = G.map(timer, 0f, 1, 0f, 1f);
                 blackScreen.GetComponent<RawImage>().color = new Color(0f, 0f, 0f, fadeT);
 
