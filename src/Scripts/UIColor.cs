@@ -41,7 +41,7 @@ public class UIColor : MonoBehaviour
             if (Mathf.Abs(b - img.color.b) < 0.001)
                 b = targetColor.b;
 
-            img.color = new Color(r, g, b);
+            img.color = new Color(r, g, b, targetColor.a);
         }
 
     }
